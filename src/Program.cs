@@ -28,11 +28,11 @@ namespace copy2execute
 
             // The file named in the sixth argument is resolved relative to this helper's own
             // folder, not the current working directory.
-            string thispath = Process.GetCurrentProcess().MainModule.FileName;//this exe path
-            thispath = thispath.Substring(0, thispath.LastIndexOf("\\"));
+            string thispath = System.Reflection.Assembly.GetEntryAssembly().Location;//this exe path
+            thispath = Path.GetDirectoryName(thispath);
             exepath = thispath + "\\" + exepath;
 
-            thispath = thispath.Substring(0, thispath.LastIndexOf("\\")) + "\\";
+            thispath = Path.GetDirectoryName(thispath) + "\\";
             Console.WriteLine("参数列表：{0}    {1}    {2}    {3}    {4}    {5}", tgt, pt, cfg, ptfm, tgtext, exepath);
 
 
