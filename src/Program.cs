@@ -13,7 +13,7 @@ namespace copy2execute
 
             if (args.Length != 6)
             {
-                Console.WriteLine("参数不足。请重新配置", "（例如：$(ProjectName) $(PlatformToolset) $(Configuration) $(Platform) $(TargetExt) exepath.txt）");
+                Console.WriteLine("参数不足。请重新配置{0}", "（例如：$(ProjectName) $(PlatformToolset) $(Configuration) $(Platform) $(TargetExt) exepath.txt）");
                 return;
             }
 
@@ -129,18 +129,18 @@ namespace copy2execute
             bool em1 = File.Exists(tgtfilepath1);
             bool em2 = File.Exists(tgtfilepath2);
 
-            // When both builds exist, the creation times decide which one is copied.
+            // When both builds exist, the one created later is copied; the first layout wins on equal times.
             if (em1 && em2)
             {
                 DateTime createTime = File.GetCreationTime(tgtfilepath1);
                 DateTime createTime2 = File.GetCreationTime(tgtfilepath2);
                 if (createTime >= createTime2)
                 {
-                    thispath = tgtfilepath2;
+                    thispath = tgtfilepath1;
                 }
                 else
                 {
-                    thispath = tgtfilepath1;
+                    thispath = tgtfilepath2;
                 }
             }
             else if (em1 && !em2)

@@ -76,6 +76,21 @@ namespace copy2execute.Tests
             Assert.Equal("v143", File.ReadAllText(Path.Combine(sys23, "b.exe")));
         }
 
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void TheNewerOfBothLayoutsIsCopied(bool firstIsOlder)
+        {
+            string first = Build("[Release]-[Win32]-[v90]", "OpenAL32.dll", "first");
+            string second = Build("[Release]-[Win32]-[v90]-[]-[]", "OpenAL32.dll", "second");
+            File.SetLastWriteTime(firstIsOlder ? first : second, new DateTime(2020, 1, 1));
+            string sys = Sys("sys18");
+
+            Run("OpenAL32", "v90", "Release", "Win32", ".dll", "exepath.txt");
+
+            Assert.Equal(firstIsOlder ? "second" : "first", File.ReadAllText(Path.Combine(sys, "OpenAL32.dll")));
+        }
+
         [Fact]
         public void MistakesAreReportedAndNothingIsCopied()
         {
@@ -83,7 +98,7 @@ namespace copy2execute.Tests
             string sys = Sys("sys18");
             string[] args = { "OpenAL32", "v90", "Release", "Win32", ".dll", "exepath.txt" };
 
-            Assert.Contains("参数不足", Run("OpenAL32", "v90", "Release", "Win32", ".dll"));
+            Assert.Contains("参数不足。请重新配置（例如：$(ProjectName)", Run("OpenAL32", "v90", "Release", "Win32", ".dll"));
             File.Delete(Settings);
             Assert.Contains("exepath.txt文件未找到", Run(args));
             File.WriteAllText(Settings, "");
