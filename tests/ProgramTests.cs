@@ -11,13 +11,16 @@ namespace copy2execute.Tests
     public class ProgramTests
     {
         readonly string dir = Directory.CreateTempSubdirectory().FullName;
+        readonly string[] job = { "OpenAL32", "v90", "Release", "Win32", ".dll", "exepath.txt" };
 
         string Settings => Path.Combine(dir, "exepath.txt");
+
+        string BothLines => dir + "\\\n" + dir + "\n";
 
         public ProgramTests()
         {
             File.Copy(Path.Combine(AppContext.BaseDirectory, "copy2execute.exe"), Path.Combine(dir, "copy2execute.exe"));
-            File.WriteAllText(Settings, dir + "\\\n" + dir + "\n");
+            File.WriteAllText(Settings, BothLines);
         }
 
         string Build(string folder, string file, string content)
@@ -57,7 +60,7 @@ namespace copy2execute.Tests
             Build("[Release]-[Win32]-[v90]", "OpenAL32.dll", "built");
             string sys = Sys("sys18");
 
-            Assert.Contains("成功", Run("OpenAL32", "v90", "Release", "Win32", ".dll", "exepath.txt"));
+            Assert.Contains("成功", Run(job));
             Assert.Equal("built", File.ReadAllText(Path.Combine(sys, "OpenAL32.dll")));
         }
 
@@ -86,7 +89,7 @@ namespace copy2execute.Tests
             File.SetLastWriteTime(firstIsOlder ? first : second, new DateTime(2020, 1, 1));
             string sys = Sys("sys18");
 
-            Run("OpenAL32", "v90", "Release", "Win32", ".dll", "exepath.txt");
+            Run(job);
 
             Assert.Equal(firstIsOlder ? "second" : "first", File.ReadAllText(Path.Combine(sys, "OpenAL32.dll")));
         }
@@ -96,19 +99,18 @@ namespace copy2execute.Tests
         {
             string build = Build("[Release]-[Win32]-[v90]", "OpenAL32.dll", "built");
             string sys = Sys("sys18");
-            string[] args = { "OpenAL32", "v90", "Release", "Win32", ".dll", "exepath.txt" };
 
             Assert.Contains("参数不足。请重新配置（例如：$(ProjectName)", Run("OpenAL32", "v90", "Release", "Win32", ".dll"));
             File.Delete(Settings);
-            Assert.Contains("exepath.txt文件未找到", Run(args));
+            Assert.Contains("exepath.txt文件未找到", Run(job));
             File.WriteAllText(Settings, "");
-            Assert.Contains("exepath.txt文件错误", Run(args));
+            Assert.Contains("exepath.txt文件错误", Run(job));
             File.WriteAllText(Settings, dir + "\\\n");
-            Assert.Contains("exepath.txt文件错误", Run(args));
-            File.WriteAllText(Settings, dir + "\\\n" + dir + "\n");
+            Assert.Contains("exepath.txt文件错误", Run(job));
+            File.WriteAllText(Settings, BothLines);
             Assert.Contains("sys18x64\\不存在", Run("OpenAL32", "v90", "Release", "x64", ".dll", "exepath.txt"));
             File.Delete(build);
-            Assert.Contains("没有找到任何文件", Run(args));
+            Assert.Contains("没有找到任何文件", Run(job));
 
             Assert.Empty(Directory.GetFileSystemEntries(sys));
         }
