@@ -47,11 +47,13 @@ namespace copy2execute
             thispath = fsr.ReadLine();
             if (thispath == null)
             {
+                fsr.Close();
                 Console.WriteLine(exepath + "文件错误。");
                 return;
             }
 
             string exeTgtfilepath = fsr.ReadLine();//eg:C:\Program Files (x86)\Windows Kits\10\App Certification Kit
+            fsr.Close();
             if (exeTgtfilepath != null)
             {
                 // The second line is the runtime base. For example, v90 with x64 yields base +
