@@ -127,11 +127,11 @@ namespace copy2execute
             }
 
 
-            bool em1 = File.Exists(tgtfilepath1);
-            bool em2 = File.Exists(tgtfilepath2);
+            bool exists1 = File.Exists(tgtfilepath1);
+            bool exists2 = File.Exists(tgtfilepath2);
 
             // When both builds exist, the one created later is copied; the first layout wins on equal times.
-            if (em1 && em2)
+            if (exists1 && exists2)
             {
                 DateTime createTime = File.GetCreationTime(tgtfilepath1);
                 DateTime createTime2 = File.GetCreationTime(tgtfilepath2);
@@ -144,11 +144,11 @@ namespace copy2execute
                     thispath = tgtfilepath2;
                 }
             }
-            else if (em1 && !em2)
+            else if (exists1 && !exists2)
             {
                 thispath = tgtfilepath1;
             }
-            else if (!em1 && em2)
+            else if (!exists1 && exists2)
             {
                 thispath = tgtfilepath2;
             }
